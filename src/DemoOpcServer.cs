@@ -28,7 +28,7 @@ namespace DemoOpcServer
 
         public static string DemoOpcServerFilePath
         {
-            get { return CurrentDirectory + @"\DemoOpcServer.xml"; }
+            get { return Path.Combine(CurrentDirectory, "DemoOpcServer.xml"); }
         }
 
         /// <summary>
