@@ -380,10 +380,9 @@ namespace DemoOpcServer
                     currentHierarchy = (Hierarchy)(currentHierarchy - 1);
                 }
 
-                // The result is Plant minus currentHierarchy plus one, which is one more than the
-                // number of levels stepped. With no single-child parent the leaf gets 1; with two
-                // such parents it gets 3.
-                int levelsMoved = (int)currentHierarchy - 1;
+                // The result is Plant minus the number of levels stepped. With no single-child
+                // parent the leaf keeps Plant; with two such parents it gets 2.
+                int levelsMoved = originalHierarchy - currentHierarchy;
 
                 currentLeaf.Hierarchy = (Hierarchy)(originalHierarchy - levelsMoved);
             }
@@ -570,6 +569,7 @@ namespace DemoOpcServer
             for (int i = 0; i < valueChangers.Count;i++)
             {
                 ValueChanger valueChanger = valueChangers[i];
+                valueChanger.ValueChanged -= new ValueChanger.ValueChangedHandler(valueChanger_ValueChanged);
                 valueChanger.ValueChanged += new ValueChanger.ValueChangedHandler(valueChanger_ValueChanged);
                 valueChanger.Start();
             }

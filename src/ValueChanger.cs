@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Timers;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace DemoOpcServer
 {
@@ -46,11 +47,14 @@ namespace DemoOpcServer
 
         public void Start()
         {
-            // A Delay of zero or less, including a missing or unparseable Delay attribute, leaves
-            // the timer unstarted, so this sequence never plays.
-            if (Delay > 0)
+            // A Delay of zero or less, including a missing or unparseable Delay attribute, or an
+            // empty list leaves the timer unstarted, so this sequence never plays.
+            if (Delay > 0 && LeafsWithValue.Count > 0)
             {
+                // A finished sequence starts over from its first entry.
+                listPosition %= LeafsWithValue.Count;
                 this.timer.Interval = Delay;
+                this.timer.Elapsed -= new ElapsedEventHandler(timer_Elapsed);
                 this.timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
                 this.timer.Start();
             }
@@ -63,8 +67,9 @@ namespace DemoOpcServer
 
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so handlers run off the
-        /// caller's thread.
+        /// caller's thread; ticks that overlap run one after another.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LeafWithValue leafWithValue = LeafsWithValue[listPosition];

@@ -16,8 +16,8 @@ namespace DemoOpcServer.Tests
         {
             DemoOpcServer server = Framework.CreateServer();
 
-            Assert.Equal(new[] { "Plant.Line1.Station1.Pressure:1:" + Default, "Plant.Line1.Station1.Temperature:1:" + Default,
-                "Plant.Line2.Robot.State:3:" + Default, "Status:1:" + Default }, Framework.Leaves(server.CombiNode));
+            Assert.Equal(new[] { "Plant.Line1.Station1.Pressure:4:" + Default, "Plant.Line1.Station1.Temperature:4:" + Default,
+                "Plant.Line2.Robot.State:2:" + Default, "Status:4:" + Default }, Framework.Leaves(server.CombiNode));
         }
 
         [Fact]
@@ -32,21 +32,21 @@ namespace DemoOpcServer.Tests
                 server.CreateEventSpace();
                 server.CreateItems();
 
-                Assert.Equal(new[] { "a.empty:1:" + Default, "a.named:1:Other", "a.unknown:1:" + Default }, Framework.Leaves(server.CombiNode));
+                Assert.Equal(new[] { "a.empty:4:" + Default, "a.named:4:Other", "a.unknown:4:" + Default }, Framework.Leaves(server.CombiNode));
             }
         }
 
         [Fact]
-        public void CreateItems_RaisesTheHierarchyForEachSingleChildParentUpToPlant()
+        public void CreateItems_LowersTheHierarchyForEachSingleChildParentDownToDevice()
         {
             using (new ServerXml("<DaItems><DaItem Path='a.a1'/><DaItem Path='a.a2'/><DaItem Path='x.y.z'/><DaItem Path='b.c.c2'/>"
                 + "<DaItem Path='b.c.c1'/><DaItem Path='d.e.f.g.h.d'/><DaItem Path='r'/></DaItems>"))
             {
                 DemoOpcServer server = Framework.CreateServer();
 
-                // b.c.c1 is added first and gets 3; its sibling b.c.c2 lowers it to 1.
-                Assert.Equal(new[] { "a.a1:1:" + Default, "a.a2:1:" + Default, "b.c.c1:1:" + Default, "b.c.c2:1:" + Default,
-                    "d.e.f.g.h.d:4:" + Default, "x.y.z:3:" + Default, "r:1:" + Default }, Framework.Leaves(server.CombiNode));
+                // b.c.c1 is added first and gets 2; its sibling b.c.c2 raises it to 4.
+                Assert.Equal(new[] { "a.a1:4:" + Default, "a.a2:4:" + Default, "b.c.c1:4:" + Default, "b.c.c2:4:" + Default,
+                    "d.e.f.g.h.d:1:" + Default, "x.y.z:2:" + Default, "r:4:" + Default }, Framework.Leaves(server.CombiNode));
             }
         }
 
