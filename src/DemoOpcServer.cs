@@ -377,14 +377,11 @@ namespace DemoOpcServer
                     }
 
                     // Each single-child ancestor lowers the counter by one level.
-                    currentHierarchy = (Hierarchy)(currentHierarchy - 1);
+                    currentHierarchy = currentHierarchy - 1;
                 }
 
-                // The result is Plant minus the number of levels stepped. With no single-child
-                // parent the leaf keeps Plant; with two such parents it gets 2.
-                int levelsMoved = originalHierarchy - currentHierarchy;
-
-                currentLeaf.Hierarchy = (Hierarchy)(originalHierarchy - levelsMoved);
+                // With no single-child parent the leaf keeps Plant; with two such parents it gets 2.
+                currentLeaf.Hierarchy = currentHierarchy;
             }
         }
 
