@@ -115,12 +115,12 @@ namespace DemoOpcServer
                 foreach (XmlNode xNode in xDocument.SelectNodes("DemoOpcServer/DaItems/DaItem"))
                 {
                     // reads 'Path' Attribute
-                    string path = xNode.GetSaveAttribute("Path");
+                    string path = xNode.GetSafeAttribute("Path");
 
                     if (!String.IsNullOrEmpty(path))
                     {
                         // reads 'DetectorType' Attribute
-                        string detectorType = xNode.GetSaveAttribute("DetectorType");
+                        string detectorType = xNode.GetSafeAttribute("DetectorType");
 
                         // SortedList.Add throws on a duplicate Path. Items are later created in
                         // key order, not file order.
@@ -153,14 +153,14 @@ namespace DemoOpcServer
                     if (xNode != null)
                     {
                         long delay;
-                        string delayStr = xNode.GetSaveAttribute("Delay");
+                        string delayStr = xNode.GetSafeAttribute("Delay");
                         if (Int64.TryParse(delayStr, out delay))
                         {
                             valueChanger.Delay = delay;
                         }
 
                         bool loop;
-                        if (Boolean.TryParse(xNode.GetSaveAttribute("Loop"), out loop))
+                        if (Boolean.TryParse(xNode.GetSafeAttribute("Loop"), out loop))
                         {
                             valueChanger.Loop = loop;
                         }
@@ -168,8 +168,8 @@ namespace DemoOpcServer
                         foreach (XmlNode valueNode in xNode.SelectNodes("DaItemValue"))
                         {
                             LeafWithValue leafWithValue;
-                            leafWithValue.leafName = valueNode.GetSaveAttribute("Path");
-                            leafWithValue.leafValue = valueNode.GetSaveAttribute("Value");
+                            leafWithValue.leafName = valueNode.GetSafeAttribute("Path");
+                            leafWithValue.leafValue = valueNode.GetSafeAttribute("Value");
 
                             // Steps missing either Path or Value are left out, so the timer never
                             // sees an empty entry.

@@ -8,14 +8,14 @@ namespace DemoOpcServer
     /// </summary>
     public static class XmlExtensions
     {
-        /// <returns>returns an empty string when index not valid</returns>
-        public static string GetSaveAttribute(this XmlNode xNode, string index)
+        /// <returns>returns an empty string when attributeName not valid</returns>
+        public static string GetSafeAttribute(this XmlNode xNode, string attributeName)
         {
             string result = "";
 
-            if (xNode.Attributes[index] != null)
+            if (xNode.Attributes[attributeName] != null)
             {
-                result = xNode.Attributes[index].Value;
+                result = xNode.Attributes[attributeName].Value;
             }
 
             return result;
