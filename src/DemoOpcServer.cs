@@ -153,8 +153,7 @@ namespace DemoOpcServer
                     if (xNode != null)
                     {
                         long delay;
-                        string delayStr = xNode.GetSafeAttribute("Delay");
-                        if (Int64.TryParse(delayStr, out delay))
+                        if (Int64.TryParse(xNode.GetSafeAttribute("Delay"), out delay))
                         {
                             valueChanger.Delay = delay;
                         }
